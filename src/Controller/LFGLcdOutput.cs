@@ -93,7 +93,8 @@ namespace Live_for_G15.Controller
 
 
             list = new LinkedList<LcdManager>();
-            list.AddFirst(node = new LinkedListNode<LcdManager>(screenGauge));
+            list.AddFirst(node = new LinkedListNode<LcdManager>(screenTimes));
+            list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenGauge));
             list.AddAfter(node, node = new LinkedListNode<LcdManager>(screenLapTimes));
             hashScreenLists.Add(typeof (Quali), list);
 
@@ -208,6 +209,9 @@ namespace Live_for_G15.Controller
 
             appendInitMessage("drawing lap times screen\n");
             screenLapTimes.initialize(bean);
+
+            appendInitMessage("drawing times screen\n");
+            screenTimes.initialize(bean);
 
             // Short pause so the last progress message stays readable on the init page.
             System.Threading.Thread.Sleep(300);

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using Mtn.LgLcdFramework;
-using FullMotion.LiveForSpeed.InSim.Definitions;
 using Live_for_G15.Model;
 using log4net;
 using System.Reflection;
@@ -14,6 +13,7 @@ namespace Live_for_G15.View
 
         private LcdText[] lines = new LcdText[4];
         private string[] column = new string[] { "    ", "XX", "XX", "XX", "XX" };
+        private LcdText[] columnTexts = new LcdText[5];
 
         /// <see cref="ScreenBaseClass.initialize(LFGBean)"/>
         public void initialize(LFGBean bean)
@@ -76,6 +76,7 @@ namespace Live_for_G15.View
                 text.Font = new Font("6px2bus", 6F);
                 text.TextFormat.FormatFlags = StringFormatFlags.NoWrap;
                 text.Inverted = true;
+                columnTexts[i] = text;
 
                 /* add the text to the screen */
                 this.Add(text);
@@ -154,9 +155,8 @@ namespace Live_for_G15.View
                 offset = position - 2;
             }
 
-            // column only holds strings. It is copied into the LcdText objects once, in
-            // initialize, so the values set here never reach the screen afterwards.
             column[0] = position + "";
+            columnTexts[0].Text = column[0];
 
             for (int i = 0; i < 4; i++)
             {
@@ -176,6 +176,7 @@ namespace Live_for_G15.View
                 {
                     column[i + 1] = string.Format("{0:00}", i + offset);
                 }
+                columnTexts[i + 1].Text = column[i + 1];
 
                 if (i + offset == position)
                 {
