@@ -17,13 +17,22 @@ namespace Live_for_G15.Controller
 
         private LFGConfiguration configuration;
         private LFGBean bean;
-        private InSimHandler handler = new InSimHandler();
+        private readonly InSimHandler handler = new InSimHandler();
 
         public LFGInSimHandler(LFGConfiguration aConfiguration, LFGBean aBean)
         {
             configuration = aConfiguration;
             bean = aBean;
             bean.LapTimes.loadLapTimes();
+            handler.Configuration.LFSHost = configuration.Host;
+            handler.Configuration.LFSHostPort = configuration.Port;
+            handler.Configuration.AdminPass = configuration.AdminPass;
+            handler.PlayerJoined += new EventHandler<RaceTrackPlayer>(handler_PlayerJoined);
+            handler.PlayerLeft += new EventHandler<RaceTrackPlayerLeave>(handler_PlayerLeft);
+            handler.PlayerLap += new EventHandler<RaceTrackPlayerLap>(handler_PlayerLap);
+            handler.PlayerSplitTime += new EventHandler<RaceTrackPlayerSplitTime>(handler_PlayerSplitTime);
+            handler.NodeLap += new EventHandler<RaceTrackNodeLap>(handler_NodeLap);
+            handler.GaugeUpdated += new EventHandler<Gauge>(handler_GaugeUpdated);
         }
 
         /// <summary>
@@ -58,17 +67,6 @@ namespace Live_for_G15.Controller
                 return;
             }
 
-            // A fresh library handler for each connection, so nothing of the last one is left.
-            handler = new InSimHandler();
-            handler.Configuration.LFSHost = configuration.Host;
-            handler.Configuration.LFSHostPort = configuration.Port;
-            handler.Configuration.AdminPass = configuration.AdminPass;
-            handler.PlayerJoined += new EventHandler<RaceTrackPlayer>(handler_PlayerJoined);
-            handler.PlayerLeft += new EventHandler<RaceTrackPlayerLeave>(handler_PlayerLeft);
-            handler.PlayerLap += new EventHandler<RaceTrackPlayerLap>(handler_PlayerLap);
-            handler.PlayerSplitTime += new EventHandler<RaceTrackPlayerSplitTime>(handler_PlayerSplitTime);
-            handler.NodeLap += new EventHandler<RaceTrackNodeLap>(handler_NodeLap);
-            handler.GaugeUpdated += new EventHandler<Gauge>(handler_GaugeUpdated);
             if (log.IsInfoEnabled)
             {
                 log.Info("Connecting to InSim: " + configuration);

@@ -1,3 +1,4 @@
+// Part of a small replacement of the LCD library Mtn.LgLcdFramework, written from the program's calls (stubs/).
 using System.Drawing;
 
 namespace Mtn.LgLcdFramework

@@ -1,3 +1,4 @@
+// Part of a small replacement of the game's InSim/OutGauge client library, written from the program's calls (stubs/).
 namespace FullMotion.LiveForSpeed.InSim
 {
     /// <summary>
