@@ -250,7 +250,7 @@ namespace Live_for_G15.Tests
                 ScreenQualiTimesLCDManager page = program.output.ScreenTimes;
                 Assert.Same(page, program.output.ActiveScreen);
                 game.send("LAP 1 1:21.000", "LAP 2 1:20.000", "LAP 3 1:22.500");
-                program.until(() => TestProgram.element<LcdText[]>(page, "lines")[2].Text.EndsWith("Cid"));
+                program.until(() => TestProgram.element<LcdText[]>(page, "lines")[2].Text.StartsWith("1:22.50"));
                 string[] lines = TestProgram.element<LcdText[]>(page, "lines").Select(l => l.Text).ToArray();
                 Assert.Equal(new[] { "1:20.00 -01.00 Bob", "1:21.00 +00.00 Ann Lee", "1:22.50 +01.50 Cid" }, lines.Take(3));
                 string[] column = TestProgram.element<LcdText[]>(page, "columnTexts").Select(l => l.Text).ToArray();
