@@ -51,7 +51,10 @@ namespace Live_for_G15.Tests
             output.refreshActiveScreen();
         }
 
-        /// <summary>runs the loop until the condition holds, five seconds at most</summary>
+        /// <summary>
+        /// runs the loop until the condition holds, five seconds at most, then once more, since
+        /// the game's messages may have come in while a page was drawn
+        /// </summary>
         public void until(Func<bool> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
@@ -61,6 +64,7 @@ namespace Live_for_G15.Tests
                 Thread.Sleep(20);
             }
             Assert.True(condition());
+            step();
         }
 
         /// <summary>a soft button pressed on the keyboard, as the LCD library raises it</summary>
