@@ -44,9 +44,22 @@ namespace Mtn.LgLcdFramework
             {
                 return;
             }
+            RectangleF layout = Box;
+            if (TextFormat.LineAlignment == StringAlignment.Far)
+            {
+                // Bottom aligned text taller than its box keeps its last lines at the bottom; the
+                // first ones are cut off at the top.
+                float height = g.MeasureString(text, font, Box.Width, TextFormat).Height;
+                if (height > layout.Height)
+                {
+                    layout = new RectangleF(Box.X, Box.Bottom - height, Box.Width, height);
+                }
+            }
             using (SolidBrush brush = new SolidBrush(ink))
             {
-                g.DrawString(text, font, brush, Box, TextFormat);
+                g.SetClip(Box);
+                g.DrawString(text, font, brush, layout, TextFormat);
+                g.ResetClip();
             }
         }
     }
