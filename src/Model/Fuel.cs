@@ -163,11 +163,8 @@ namespace Live_for_G15.Model
 		{
 			if (fuelconsumption > 0)
 			{
-				// trigger fuel alert if laps left is below 2
-				if (getLapsLeft() < 2)
-				{
-					fuelalert = true;
-				}
+				// the fuel alert is on while laps left is below 2, and off again after refuelling
+				fuelalert = getLapsLeft() < 2;
 				
 				// then see if we are in a race mode and calculate the amount to fuel
 				if (!(mode is Race))

@@ -54,6 +54,11 @@ namespace Live_for_G15.Tests
             fuel.calculateFuelAlert(new Race(), race(7), 2, DateTime.Now);
             Assert.True(fuel.Fuelalert);
             Assert.Equal(-1f, fuel.RefuelAmount);
+            // refuelled, three laps left: the alert is off again
+            fuel.Currentfuel = 0.75f;
+            fuel.calculateFuelConsumption();
+            fuel.calculateFuelAlert(new Race(), race(7), 3, DateTime.Now);
+            Assert.False(fuel.Fuelalert);
 
             // laps over 99 are stepped by ten: 103 is 130 laps, two to go
             fuel = lowFuel();
