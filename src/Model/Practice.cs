@@ -28,13 +28,19 @@ namespace Live_for_G15.Model
 		public override void addLap(RaceTrackPlayerLap e)
 		{
 			Driver d=getDriverByPlayerId(e.PlayerId);
-			d.addLap(e);
+			if(d!=null)
+			{
+				d.addLap(e);
+			}
 		}
 		
 		public override void addSplit(RaceTrackPlayerSplitTime e)
 		{
 			Driver d=getDriverByPlayerId(e.PlayerId);
-			d.addSplit(e);
+			if(d!=null)
+			{
+				d.addSplit(e);
+			}
 		}
 	}
 }

@@ -125,7 +125,7 @@ namespace Live_for_G15.Model
             }
 
             // compare by total lap time only
-            return (int)(BestLap[3].Ticks - ri.BestLap[3].Ticks);
+            return BestLap[3].CompareTo(ri.BestLap[3]);
         }
 
         public override void addLap(RaceTrackPlayerLap e)
@@ -146,9 +146,9 @@ namespace Live_for_G15.Model
             {
                 case 1:
                     // first only update the current split times in one go.
-                    if (CLap < Lap || Lap.Equals(new TimeSpan(0)))
+                    if (CLap.Ticks > 0 && (CLap < Lap || Lap.Equals(new TimeSpan(0))))
                     {
-                        // but only update when the lap is better or none is stored yet
+                        // but only update after a completed lap that is better or when none is stored yet
                         Split1 = new TimeSpan(CSplit1.Ticks);
                         Split2 = new TimeSpan(CSplit2.Ticks);
                         Split3 = new TimeSpan(CSplit3.Ticks);

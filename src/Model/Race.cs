@@ -43,15 +43,21 @@ namespace Live_for_G15.Model
 		
 		public override void addLap(RaceTrackPlayerLap e)
 		{
-			// No null check here: a lap for an unknown player id throws.
+			// a lap of an unknown player id is ignored
 			Driver d=getDriverByPlayerId(e.PlayerId);
-			d.addLap(e);
+			if(d!=null)
+			{
+				d.addLap(e);
+			}
 		}
 		
 		public override void addSplit(RaceTrackPlayerSplitTime e)
 		{
 			Driver d=getDriverByPlayerId(e.PlayerId);
-			d.addSplit(e);
+			if(d!=null)
+			{
+				d.addSplit(e);
+			}
 		}
 		
 		private static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);

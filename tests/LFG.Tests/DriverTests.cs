@@ -63,6 +63,26 @@ namespace Live_for_G15.Tests
             // splits outside 1 to 3 are ignored
             driver.addSplit(new RaceTrackPlayerSplitTime(1, 4, s(10), s(10)));
             Assert.Equal(new TimeSpan[4], driver.CurrentLap);
+
+            // in qualifying, split 1 after a lap that was not completed keeps the stored best lap
+            QualiDriver quali = new QualiDriver(player(2));
+            lap(quali, 90, 30);
+            quali.addSplit(new RaceTrackPlayerSplitTime(2, 1, s(31), s(31)));
+            quali.addSplit(new RaceTrackPlayerSplitTime(2, 1, s(32), s(32)));
+            Assert.Equal(s(30), quali.Split1);
+            Assert.Equal(s(90), quali.Lap);
+        }
+
+        [Fact]
+        public void LapsAndSplitsOfUnknownPlayersAreIgnored()
+        {
+            foreach (Mode mode in new Mode[] { new Race(), new Practice(), new Quali() })
+            {
+                mode.addPlayer(player(1));
+                mode.addLap(new RaceTrackPlayerLap(9, s(90)));
+                mode.addSplit(new RaceTrackPlayerSplitTime(9, 1, s(30), s(30)));
+                Assert.Equal(0, mode.getDriverByPlayerId(1).LapsDone);
+            }
         }
 
         [Fact]
