@@ -45,12 +45,13 @@ namespace Live_for_G15.Model
 								if(termsOfData!=null)
 								{
 									// Only lines with exactly ten fields (car, track, eight times)
-									// are used; other lines are skipped without a message.
+									// that all parse are used; other lines are skipped without a message.
 									if(termsOfData.Length==10)
 									{
 										string car=termsOfData[0];
 										string track=termsOfData[1];
-										for(int i=0;i<4;i++)
+										int i;
+										for(i=0;i<4;i++)
 										{
 											if (log.IsDebugEnabled)
 											{
@@ -59,15 +60,21 @@ namespace Live_for_G15.Model
 											// Stored times look like "m:ss.fff", so "0:" is
 											// prepended to read them as hours:minutes:seconds,
 											// e.g. "1:23.456" becomes 0:01:23.456.
-											bestsplits[i]=TimeSpan.Parse("0:"+termsOfData[i+2]);
-											bestlaps[i]=TimeSpan.Parse("0:"+termsOfData[i+6]);
+											if(!TimeSpan.TryParse("0:"+termsOfData[i+2], out bestsplits[i])
+												|| !TimeSpan.TryParse("0:"+termsOfData[i+6], out bestlaps[i]))
+											{
+												break;
+											}
 										}
-										updateLapTimes(tempHash,car,track,bestsplits,bestlaps);
+										if(i==4)
+										{
+											updateLapTimes(tempHash,car,track,bestsplits,bestlaps);
+										}
 									}
 								}
 							}
-							// The table is swapped in only after the whole file parsed; one bad
-							// time throws to the catch below and keeps the previous table.
+							// The table is swapped in only after the whole file was read; a read
+							// error throws to the catch below and keeps the previous table.
 							hashLapTimes=tempHash;
 							input.Close();
 						}

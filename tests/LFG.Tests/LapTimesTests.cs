@@ -42,18 +42,16 @@ namespace Live_for_G15.Tests
         }
 
         [Fact]
-        public void CommentsBlankAndShortLinesAreSkippedAndABadTimeKeepsTheTable()
+        public void CommentsBlankShortAndBadLinesAreSkippedAndTheOthersKept()
         {
             File.WriteAllLines("laptimes.csv", new[] { "#XRT;BL1;0:25.000;0:30.000;0:25.000;0:00.000;0:25.000;0:55.000;0:00.000;1:20.000",
-                "", "FXO;BL1;0:25.000", "XRT;BL1;0:25.000;0:30.000;0:25.000;0:00.000;0:25.000;0:55.000;0:00.000;1:20.000" });
+                "", "FXO;BL1;0:25.000", "XRT;AS1;0:25.000;0:30.000;0:25.000;0:00.000;0:25.000;0:55.000;0:00.000;x:20.000",
+                "XRT;BL1;0:25.000;0:30.000;0:25.000;0:00.000;0:25.000;0:55.000;0:00.000;1:20.000" });
             LapTimes times = new LapTimes();
             times.loadLapTimes();
             Assert.Equal(TimeSpan.FromSeconds(80), times.getLapTimes("XRT", "BL1")[7]);
             Assert.Equal(new TimeSpan[8], times.getLapTimes("FXO", "BL1"));
-
-            File.WriteAllLines("laptimes.csv", new[] { "XRT;AS1;0:25.000;0:30.000;0:25.000;0:00.000;0:25.000;0:55.000;0:00.000;x:20.000" });
-            times.loadLapTimes();
-            Assert.Equal(TimeSpan.FromSeconds(80), times.getLapTimes("XRT", "BL1")[7]);
+            Assert.Equal(new TimeSpan[8], times.getLapTimes("XRT", "AS1"));
         }
     }
 }
