@@ -184,9 +184,9 @@ namespace Live_for_G15.Model
         {
             string retval;
             // replace the known codes that have to be escaped for further handling.
-            retval = Regex.Replace(name, @"((\^)\^)|(\^[0-9LGCJETB])", "$2");
-            // These run after the regex, so a "^" that came from a doubled caret can join a
-            // following letter here, e.g. "^^v" becomes "^v" and then "|".
+            // A doubled caret is a literal caret: it is held as "\0" until the codes below are
+            // replaced, so "^^v" becomes "^v" and not "|".
+            retval = Regex.Replace(name, @"((\^)\^)|(\^[0-9LGCJETB])", m => m.Groups[2].Success ? "\0" : "");
             retval = retval.Replace("^v", "|");
             retval = retval.Replace("^a", "*");
             retval = retval.Replace("^c", ":");
@@ -196,6 +196,7 @@ namespace Live_for_G15.Model
             retval = retval.Replace("^t", "\"");
             retval = retval.Replace("^l", "<");
             retval = retval.Replace("^r", ">");
+            retval = retval.Replace("\0", "^");
 
             return retval;
         }

@@ -10,7 +10,7 @@ namespace Live_for_G15.Tests
         {
             Assert.Equal("Ann Lee", LFGBean.stripLFScodes("^1Ann ^7Lee^L"));
             Assert.Equal("|*:\\/?\"<>", LFGBean.stripLFScodes("^v^a^c^d^s^q^t^l^r"));
-            Assert.Equal("^1 |", LFGBean.stripLFScodes("^^1 ^^v"));
+            Assert.Equal("^1 ^v ^|", LFGBean.stripLFScodes("^^1 ^^v ^^^v"));
         }
     }
 }
