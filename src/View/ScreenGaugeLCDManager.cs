@@ -130,17 +130,19 @@ namespace Live_for_G15.View
                         barCounter += 1000;
                     }
 
+                    Pen pen = new Pen(barColor);
                     if (barWidthHelper > 1)
                     {
-                        g3.DrawLine(new Pen(new SolidBrush(barColor)), new Point(0, 0), new Point(0, i));
+                        g3.DrawLine(pen, new Point(0, 0), new Point(0, i));
                     }
                     else
                     {
-                        g3.DrawRectangle(new Pen(new SolidBrush(barColor)), 0, 0, 1, i + 1);
+                        g3.DrawRectangle(pen, 0, 0, 1, i + 1);
                     }
 
                     g3.Flush();
                     g3.Dispose();
+                    pen.Dispose();
 
                     LcdBitmap tmpBitmap = new LcdBitmap();
                     tmpBitmap.Initialise();
