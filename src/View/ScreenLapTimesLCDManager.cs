@@ -86,7 +86,7 @@ namespace Live_for_G15.View
             lcdTextLastLap.Size = new Size(200, 50);
             lcdTextLastLap.Text = "--.-- --.-- --.-- --.-- -:--.--";
             lcdTextLastLap.Font = new System.Drawing.Font("6px2bus", 6.0f);
-            lcdTextLastLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap; ;
+            lcdTextLastLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap;
 
             this.Add(lcdTextLastLap);
 
@@ -96,7 +96,7 @@ namespace Live_for_G15.View
             lcdTextBestLap.Size = new Size(200, 50);
             lcdTextBestLap.Text = "--.-- --.-- --.-- --.-- -:--.--";
             lcdTextBestLap.Font = new System.Drawing.Font("6px2bus", 6.0f);
-            lcdTextBestLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap; ;
+            lcdTextBestLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap;
 
             this.Add(lcdTextBestLap);
 
@@ -106,7 +106,7 @@ namespace Live_for_G15.View
             lcdTextBestPossibleLap.Size = new Size(200, 50);
             lcdTextBestPossibleLap.Text = "--.-- --.-- --.-- --.-- -:--.--";
             lcdTextBestPossibleLap.Font = new System.Drawing.Font("6px2bus", 6.0f);
-            lcdTextBestPossibleLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap; ;
+            lcdTextBestPossibleLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap;
 
             this.Add(lcdTextBestPossibleLap);
 
@@ -116,7 +116,7 @@ namespace Live_for_G15.View
             lcdTextCurrentLap.Size = new Size(200, 50);
             lcdTextCurrentLap.Text = "--.-- --.-- --.-- --.-- -:--.--";
             lcdTextCurrentLap.Font = new System.Drawing.Font("6px2bus", 6.0f);
-            lcdTextCurrentLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap; ;
+            lcdTextCurrentLap.TextFormat.FormatFlags = StringFormatFlags.NoWrap;
 
             this.Add(lcdTextCurrentLap);
         }
@@ -241,7 +241,7 @@ namespace Live_for_G15.View
         /// </summary>
         private void renderBestPossibleTime(TimeSpan[] arrTimes, LcdText text, TimeSpan bestLapTime)
         {
-            TimeSpan arggTime = new TimeSpan(0);
+            TimeSpan totalTime = new TimeSpan(0);
             // render sectors
             text.Text = "";
             for (int i = 0; i < 4; i++)
@@ -250,11 +250,11 @@ namespace Live_for_G15.View
                 text.Text += formatSectorTime(arrTimes[i]);
                 text.Text += " ";
 
-                arggTime = arggTime.Add(arrTimes[i]);
+                totalTime = totalTime.Add(arrTimes[i]);
             }
 
             if (bestLapTime.Ticks > 0)
-                text.Text += formatLapTime(arggTime);
+                text.Text += formatLapTime(totalTime);
             else
                 text.Text += "-:--.--";
         }
