@@ -26,7 +26,7 @@ namespace Live_for_G15.Model
 		{
 			foreach (NodeLapInfo raceTrackNodeLapInfo in raceTrackNodeLap.LapInfo)
 			{
-				RaceDriver  d=(RaceDriver)getDriverByPlayerId(raceTrackNodeLapInfo.PlayerId);
+				Driver d=getDriverByPlayerId(raceTrackNodeLapInfo.PlayerId);
 				if(d!=null)
 				{
 					// Position data from the node/lap packet updates each known driver; unknown

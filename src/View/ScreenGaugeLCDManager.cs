@@ -218,7 +218,7 @@ namespace Live_for_G15.View
 
             Bitmap bmp = new Bitmap(32, 9);
             Graphics g1 = Graphics.FromImage(bmp);
-            g1.DrawRectangle(new Pen(new SolidBrush(Color.Black), (float)3.0f), 0, 0, 30, 9);
+            g1.DrawRectangle(new Pen(new SolidBrush(Color.Black), 3.0f), 0, 0, 30, 9);
             g1.Flush();
             g1.Dispose();
             lcdLimiterBackground.Initialise();
