@@ -149,10 +149,10 @@ namespace Live_for_G15.Model
                     if (CLap.Ticks > 0 && (CLap < Lap || Lap.Equals(new TimeSpan(0))))
                     {
                         // but only update after a completed lap that is better or when none is stored yet
-                        Split1 = new TimeSpan(CSplit1.Ticks);
-                        Split2 = new TimeSpan(CSplit2.Ticks);
-                        Split3 = new TimeSpan(CSplit3.Ticks);
-                        Lap = new TimeSpan(CLap.Ticks);
+                        Split1 = CSplit1;
+                        Split2 = CSplit2;
+                        Split3 = CSplit3;
+                        Lap = CLap;
                     }
 
                     // and clear the current time spans to be able to collect new data
