@@ -208,9 +208,7 @@ namespace Live_for_G15.View
                 seconds = 99;
             }
 
-            // The string prefix passes through the "x" specifier unchanged, so the result has the
-            // form sign, two-digit seconds, two-digit hundredths.
-            retval = string.Format("{0:x}{1:00}.{2:00}", prefix, seconds,
+            retval = string.Format("{0}{1:00}.{2:00}", prefix, seconds,
                 timeSpan.Milliseconds / 10);
 
             return retval;
