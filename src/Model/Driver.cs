@@ -98,7 +98,7 @@ namespace Live_for_G15.Model
         /// </remarks>
         /// <param name="lap">absolute lap the node appeared at</param>
         /// <param name="node">node passed in lap</param>
-        /// <param name="raceposition">position for the driver</param>
+        /// <param name="position">position for the driver</param>
         public abstract void setNode(int lap, int node, int position);
 
         /// <summary>
@@ -128,7 +128,7 @@ namespace Live_for_G15.Model
         /// <summary>
         /// Add a new lap info for the driver.
         /// </summary>
-		/// <param name="lap">RaceTrackPlayerLap</param>
+		/// <param name="e">RaceTrackPlayerLap</param>
         public virtual void addLap(RaceTrackPlayerLap e)
         {
             if (log.IsDebugEnabled)
@@ -187,7 +187,7 @@ namespace Live_for_G15.Model
         /// Add a time for a given split. Split time starts with 1, split times are calculated 
         /// from the difference of split totaltime minus the one before.
         /// </summary>
-        /// <param name="split">SplitTime</param>
+        /// <param name="s">SplitTime</param>
         public virtual void addSplit(RaceTrackPlayerSplitTime s)
         {
             if(log.IsDebugEnabled)

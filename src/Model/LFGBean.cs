@@ -134,7 +134,7 @@ namespace Live_for_G15.Model
         }
 
         /// <summary>
-        /// adius to string conversion for debug messages
+        /// to string conversion for debug messages
         /// </summary>
         /// <returns>readable string</returns>
         public override string ToString()
