@@ -86,9 +86,7 @@ namespace Live_for_G15.Controller
             State state = handler.CurrentLFSState;
             if (state != null && state.RaceLaps.Type == LapInfoType.Lap)
             {
-                // Lap counts above 99 are stepped by ten, as in Fuel.calculateFuelAlert.
-                int laps = state.RaceLaps.Value;
-                bean.RaceLaps = laps > 99 ? (laps - 100) * 10 + 100 : laps;
+                bean.RaceLaps = Fuel.getNumberOfLaps(state.RaceLaps.Value);
             }
             else
             {

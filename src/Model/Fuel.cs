@@ -118,6 +118,19 @@ namespace Live_for_G15.Model
 			return totalfuelconsumption / lapsdone;
 		}
 		
+		/// <summary>
+		/// The laps of a race from the game's lap count: counts above 99 are stepped by ten, e.g.
+		/// 103 means (103-100)*10+100 = 130 laps.
+		/// </summary>
+		public static int getNumberOfLaps(int lapCount)
+		{
+			if (lapCount > 99)
+			{
+				return (lapCount - 100) * 10 + 100;
+			}
+			return lapCount;
+		}
+		
 		public int getLapsLeft()
 		{
 			int result = -1;
@@ -187,13 +200,7 @@ namespace Live_for_G15.Model
 						log.Debug("Refuel calc: Type is Lap, Value:" + numberOfLaps);
 					}
 
-					// Lap counts above 99 are stepped by ten, e.g. 103 means (103-100)*10+100 =
-					// 130 laps.
-					if (numberOfLaps > 99)
-					{
-						numberOfLaps = (numberOfLaps - 100) * 10 + 100;
-					}
-					remainingLaps = numberOfLaps - lapsDone;
+					remainingLaps = getNumberOfLaps(numberOfLaps) - lapsDone;
 				} 
 				else if (state.RaceLaps.Type == LapInfoType.Time)
 				{
